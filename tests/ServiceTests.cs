@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using lmSubscribe;
+using lmSubscribe.LicenseService;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace lmSubscribeService.Tests {
+	/// <summary>
+	/// Runs with the settings of this project's App.config; each test starts with an empty license
+	/// folder and event log.
+	/// </summary>
+	public class ServiceTests {
+		private static readonly string eventLog = Path.GetFullPath("eventlog");
+
+		public ServiceTests() {
+			foreach (string folder in new[] { "licenses", eventLog })
+				if (Directory.Exists(folder))
+					Directory.Delete(folder, true);
+			Directory.CreateDirectory("licenses");
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + eventLog);
+		}
+
+		internal static string[] LogMessages() {
+			if (!Directory.Exists(eventLog))
+				return new string[0];
+			return new EventLog("Application").Entries.Cast<EventLogEntry>().Select(e => e.Message).ToArray();
+		}
+
+		internal static void WriteLicense(string productcode, params string[] lines) {
+			File.WriteAllLines(Path.Combine("licenses", productcode + ".lic"), lines);
+		}
+
+		internal static string Expiry(int daysFromToday) {
+			return DateTime.Today.AddDays(daysFromToday).ToString("d-MMM-yyyy",
+			    System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		private class Service : lmSubscribeService {
+			public Thread Worker {
+				get { return (Thread)typeof(lmSubscribeService).GetField("threadProgram",
+				    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this); }
+			}
+			public void Start() { OnStart(new string[0]); }
+			public void End() { OnStop(); }
+		}
+
+		[Fact]
+		public void ServiceRunsTheCheckOnStartAndStopsOnStop() {
+			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 " + Expiry(4) + " 1 SIGN=0");
+			Service service = new Service();
+			service.Start();
+			for (int i = 0; (i < 300) && !LogMessages().Contains(Properties.Resources.ErrorMsg1); i++)
+				Thread.Sleep(100);
+			Assert.Contains(Properties.Resources.ErrorMsg1, LogMessages());
+			Assert.True(service.Worker.IsAlive);
+			service.End();
+			Assert.True(service.Worker.Join(5000));
+		}
+
+		[Fact]
+		public void InstalledProductsAreThoseWithALicenseFile() {
+			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 permanent 1 SIGN=0");
+			Product product = new Product();
+			Common.ReadVariables(product);
+			Assert.Equal(new[] { "PRODA" }, product.FindInstalledProducts());
+			Assert.Equal("Product A", product.getFNOProductName("PRODA"));
+		}
+
+		[Fact]
+		public void DayCountIsTheSoonestDatedLineCombinedWithTheRunningValue() {
+			WriteLicense("PRODA",
+			    "FEATURE f1 vendor 1.0 permanent 1 SIGN=0",
+			    "INCREMENT f2 vendor 1.0 1-jan-0 1 SIGN=0",
+			    "INCREMENT f3 vendor 1.0 " + Expiry(20) + " 1 \\",
+			    "    SIGN=0",
+			    "FEATURE f4 vendor \\",
+			    "    1.0 " + Expiry(7).ToUpperInvariant() + " 1 SIGN=0");
+			Common.ReadVariables(new Product());
+			LicenseFile licensefile = new LicenseFile("PRODA", DateTime.Now);
+			Assert.Equal(7, licensefile.getDifferenceInDays(0));
+			Assert.Equal(3, licensefile.getDifferenceInDays(3));
+			Assert.Equal(7, licensefile.getDifferenceInDays(30));
+			Assert.Equal(12, new LicenseFile("PRODB", DateTime.Now).getDifferenceInDays(12));
+		}
+
+		[Fact]
+		public void CleanupRemovesTheOldFileAndWriteStoresEveryLicenseText() {
+			WriteLicense("PRODA", "INCREMENT old vendor 1.0 permanent 1 SIGN=0");
+			Common.ReadVariables(new Product());
+			LicenseFile licensefile = new LicenseFile("PRODA", DateTime.Now);
+			licensefile.Cleanup();
+			Assert.False(File.Exists(Path.Combine("licenses", "PRODA.lic")));
+			licensefile.Write(new[] {
+				new advancedFmtLCResponseDataType { upgradedFulfillmentInfo = new[] {
+					new advancedFulfillmentLCInfoType { licenseText = "A" },
+					new advancedFulfillmentLCInfoType { licenseText = "B" } } },
+				new advancedFmtLCResponseDataType { upgradedFulfillmentInfo = new[] {
+					new advancedFulfillmentLCInfoType { licenseText = "C" } } } });
+			Assert.Equal(new[] { "A", "B", "C" }, File.ReadAllLines(Path.Combine("licenses", "PRODA.lic")));
+		}
+	}
+}
