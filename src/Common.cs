@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.Net;
@@ -24,16 +23,16 @@ namespace lmSubscribe {
 		/// The products are listed as "code=FNO product name" pairs separated by ';'.
 		/// </summary>
 		public static void ReadVariables(Product product) {
-			ConfigurationManager.RefreshSection("appSettings");
-			NameValueCollection settings = ConfigurationManager.AppSettings;
-			licenseServiceUrl = settings["LicenseServiceUrl"];
-			entitlementOrderServiceUrl = settings["EntitlementOrderServiceUrl"];
-			userId = settings["userId"];
-			password = settings["password"];
-			licenseFolder = settings["licenseFolder"];
-			lmutil = settings["lmutil"];
-			debug = settings["debug"] == "true";
-			foreach (string pair in settings["products"].Split(';')) {
+			KeyValueConfigurationCollection settings =
+			    ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+			licenseServiceUrl = settings["LicenseServiceUrl"].Value;
+			entitlementOrderServiceUrl = settings["EntitlementOrderServiceUrl"].Value;
+			userId = settings["userId"].Value;
+			password = settings["password"].Value;
+			licenseFolder = settings["licenseFolder"].Value;
+			lmutil = settings["lmutil"].Value;
+			debug = settings["debug"].Value == "true";
+			foreach (string pair in settings["products"].Value.Split(';')) {
 				string[] codeAndName = pair.Split(new char[] { '=' }, 2);
 				product.fnoProductNames[codeAndName[0].Trim()] = codeAndName[1].Trim();
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using lmSubscribe;
 using lmSubscribe.LicenseService;
@@ -11,10 +12,28 @@ using Xunit;
 
 namespace lmSubscribeService.Tests {
 	/// <summary>
+	/// The licensing services' stand-in, at the address of this project's App.config, with its
+	/// data's host id set to this machine's.
+	/// </summary>
+	public class LicensingServicesStandIn : IDisposable {
+		private HttpListener listener;
+
+		public LicensingServicesStandIn() {
+			Common.ReadVariables(new Product());
+			File.WriteAllText("licensing-data.xml", File.ReadAllText("../../../../stubs/LicensingServices/data.xml").Replace("THIS-HOST", Command.hostid));
+			listener = LicensingServices.Program.Start("http://localhost:8086/", "licensing-data.xml");
+		}
+
+		public void Dispose() {
+			listener.Stop();
+		}
+	}
+
+	/// <summary>
 	/// Runs with the settings of this project's App.config; each test starts with an empty license
 	/// folder and event log.
 	/// </summary>
-	public class ServiceTests {
+	public class ServiceTests : IClassFixture<LicensingServicesStandIn> {
 		private static readonly string eventLog = Path.GetFullPath("eventlog");
 
 		public ServiceTests() {
@@ -54,9 +73,9 @@ namespace lmSubscribeService.Tests {
 			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 " + Expiry(4) + " 1 SIGN=0");
 			Service service = new Service();
 			service.Start();
-			for (int i = 0; (i < 300) && !LogMessages().Contains(Properties.Resources.ErrorMsg1); i++)
+			for (int i = 0; (i < 300) && !LogMessages().Contains("returning difference in days as 4"); i++)
 				Thread.Sleep(100);
-			Assert.Contains(Properties.Resources.ErrorMsg1, LogMessages());
+			Assert.Contains("returning difference in days as 4", LogMessages());
 			Assert.True(service.Worker.IsAlive);
 			service.End();
 			Assert.True(service.Worker.Join(5000));
@@ -102,6 +121,37 @@ namespace lmSubscribeService.Tests {
 				new advancedFmtLCResponseDataType { upgradedFulfillmentInfo = new[] {
 					new advancedFulfillmentLCInfoType { licenseText = "C" } } } });
 			Assert.Equal(new[] { "A", "B", "C" }, File.ReadAllLines(Path.Combine("licenses", "PRODA.lic")));
+		}
+	
+		[Fact]
+		public void CheckSkipsAProductWithoutFulfillmentAndLeavesTheRefusedLicensesUnchanged() {
+			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 " + Expiry(9) + " 1 SIGN=0");
+			WriteLicense("PRODB", "INCREMENT fb vendor 1.0 " + Expiry(6) + " 1 SIGN=0");
+			string[] before = Directory.GetFiles("licenses").Select(File.ReadAllText).ToArray();
+			Assert.Equal(6, new mainThread().CheckLicense());
+			Assert.Equal(before, Directory.GetFiles("licenses").Select(File.ReadAllText).ToArray());
+			string[] log = LogMessages();
+			int skipped = Array.IndexOf(log, Properties.Resources.ErrorMsg2 + "PRODB");
+			Assert.True(skipped >= 0);
+			Assert.True(Array.IndexOf(log, "Found the entitlement as ENT-100 and the fulfillment as FID-1002") > skipped);
+			Assert.Contains("Specifying a valid date did not work either", log);
+		}
+
+		[Fact]
+		public void WrongPasswordGivesADayCountOfZero() {
+			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 " + Expiry(9) + " 1 SIGN=0");
+			System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(
+			    System.Configuration.ConfigurationUserLevel.None);
+			string password = config.AppSettings.Settings["password"].Value;
+			config.AppSettings.Settings["password"].Value = "wrong";
+			config.Save();
+			try {
+				Assert.Equal(0, new mainThread().CheckLicense());
+				Assert.Contains(Properties.Resources.ErrorMsg1, LogMessages());
+			} finally {
+				config.AppSettings.Settings["password"].Value = password;
+				config.Save();
+			}
 		}
 	}
 }
