@@ -12,8 +12,12 @@ namespace lmSubscribe {
 		private DateTime now;
 
 		public LicenseFile(string productcode, DateTime now) {
-			path = Path.Combine(Common.licenseFolder, productcode + ".lic");
+			path = PathOf(productcode);
 			this.now = now;
+		}
+
+		internal static string PathOf(string productcode) {
+			return Path.Combine(Common.licenseFolder, productcode + ".lic");
 		}
 
 		/// <summary>

@@ -13,8 +13,7 @@ namespace lmSubscribe {
 		/// A product counts as installed when its license file is in the license folder.
 		/// </summary>
 		public List<string> FindInstalledProducts() {
-			return fnoProductNames.Keys.Where(productcode =>
-			    File.Exists(Path.Combine(Common.licenseFolder, productcode + ".lic"))).ToList();
+			return fnoProductNames.Keys.Where(productcode => File.Exists(LicenseFile.PathOf(productcode))).ToList();
 		}
 
 		public string getFNOProductName(string productcode) {
