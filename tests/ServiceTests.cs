@@ -82,6 +82,14 @@ namespace lmSubscribeService.Tests {
 		}
 
 		[Fact]
+		public void AfterANightlyPassTheNextIsAt2331TheFollowingDay() {
+			mainThread worker = new mainThread();
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(mainThread).GetField("dtNow", flags).SetValue(worker, new DateTime(2026, 12, 13, 23, 40, 0));
+			Assert.Equal((23 * 3600 + 51 * 60) * 1000, typeof(mainThread).GetMethod("sleepSecondsTo2230", flags).Invoke(worker, null));
+		}
+
+		[Fact]
 		public void InstalledProductsAreThoseWithALicenseFile() {
 			WriteLicense("PRODA", "INCREMENT fa vendor 1.0 permanent 1 SIGN=0");
 			Product product = new Product();
