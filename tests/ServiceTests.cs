@@ -86,7 +86,7 @@ namespace lmSubscribeService.Tests {
 			mainThread worker = new mainThread();
 			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 			typeof(mainThread).GetField("dtNow", flags).SetValue(worker, new DateTime(2026, 12, 13, 23, 40, 0));
-			Assert.Equal((23 * 3600 + 51 * 60) * 1000, typeof(mainThread).GetMethod("sleepSecondsTo2230", flags).Invoke(worker, null));
+			Assert.Equal((23 * 3600 + 51 * 60) * 1000, typeof(mainThread).GetMethod("sleepMillisecondsTo2331", flags).Invoke(worker, null));
 		}
 
 		[Fact]
